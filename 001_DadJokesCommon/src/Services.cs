@@ -51,11 +51,11 @@ namespace DadJokesCommon
         protected void InitializeDynamoDb()
         {
             if (credentials == null)
-                credentials = new CognitoAWSCredentials("us-west-2:IDENTITY_POOL_ID_PLACEHOLDER", Amazon.RegionEndpoint.USWest2);
+                credentials = new Cognito(Environment.GetEnvironmentVariable("IDENTITY_POOL_ID") ?? "us-west-2:IDENTITY_POOL_ID_PLACEHOLDER", Amazon.RegionEndpoint.USWest2).GetCredentials();
             // Credentials and the DynamoDb client are created lazily, so calls after Dispose
             // rebuild them.
             if (_dynamoDb != null) return;
-            _dynamoDb = new DynamoDb("https://dynamodb.us-west-2.amazonaws.com", "DadJokes", credentials);
+            _dynamoDb = new DynamoDb(Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL") ?? "https://dynamodb.us-west-2.amazonaws.com", "DadJokes", credentials);
         }
 
         public async Task Speak(string textToSpeak, float pitch, float speed)

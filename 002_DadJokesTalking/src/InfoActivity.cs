@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 using DadJokesCommon;
-using Plugin.CurrentActivity;
 using IO = System.IO;
 using Console = System.Console;
 

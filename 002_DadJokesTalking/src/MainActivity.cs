@@ -13,7 +13,7 @@ using System.Timers;
 namespace DadJokesTalking
 {
 
-    [Activity(ScreenOrientation = ScreenOrientation.Portrait, Theme = "@android:style/Theme.Holo.Light.NoActionBar")]
+    [Activity(MainLauncher = true, ScreenOrientation = ScreenOrientation.Portrait, Theme = "@android:style/Theme.Holo.Light.NoActionBar")]
     public class MainActivity : Activity
     {
         private Services service;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Amazon.CognitoIdentity;
 using Amazon.DynamoDBv2.DocumentModel;
 using Amazon.DynamoDBv2.Model;
-using DadJokesCommon.Constant;
 
 namespace DadJokesCommon.AwsServices
 {
