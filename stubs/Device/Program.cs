@@ -24,8 +24,11 @@ namespace Device
                 Command(line);
                 Print();
             }
-            UiThread.Run(() => { while (Activity.Top != null) Activity.Top.Finish(); });
+            Close();
         }
+
+        /// <summary>Destroys every screen, as at the end of input.</summary>
+        public static void Close() => UiThread.Run(() => { while (Activity.Top != null) Activity.Top.Finish(); });
 
         /// <summary>Starts the activity that is marked as the launcher.</summary>
         public static void Launch()

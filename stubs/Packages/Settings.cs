@@ -26,28 +26,28 @@ namespace Plugin.Settings
         {
             private readonly string path = Path.Combine(Environment.GetFolderPath(
                 Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "DadJokes.settings.json");
+            private readonly Dictionary<string, string> values;
+
+            public FileSettings()
+            {
+                values = File.Exists(path)
+                    ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path))
+                    : new Dictionary<string, string>();
+            }
 
             public string GetValueOrDefault(string key, string defaultValue, string fileName = null)
             {
-                lock (this) return Load().TryGetValue(key, out var value) ? value : defaultValue;
+                lock (values) return values.TryGetValue(key, out var value) ? value : defaultValue;
             }
 
             public bool AddOrUpdateValue(string key, string value, string fileName = null)
             {
-                lock (this)
+                lock (values)
                 {
-                    var values = Load();
                     values[key] = value;
                     File.WriteAllText(path, JsonSerializer.Serialize(values));
                 }
                 return true;
-            }
-
-            private Dictionary<string, string> Load()
-            {
-                return File.Exists(path)
-                    ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path))
-                    : new Dictionary<string, string>();
             }
         }
     }

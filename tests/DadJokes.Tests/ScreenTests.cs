@@ -30,7 +30,7 @@ namespace DadJokes.Tests
 
         public void Dispose()
         {
-            UiThread.Run(() => { while (Activity.Top != null) Activity.Top.Finish(); });
+            Program.Close();
             Console.SetOut(console);
         }
 
@@ -78,7 +78,7 @@ namespace DadJokes.Tests
         {
             Tap("nextButton");
             Assert.Contains($"speak: {Text("joke")} (pitch 0.4, rate 0.8)", output.ToString());
-            UiThread.Run(Activity.Top.Finish);
+            Program.Command("back");
             Program.Launch();
             Tap("Sound");
             Assert.EndsWith("image=audioOff", View("Sound").ToString());
