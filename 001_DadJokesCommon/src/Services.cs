@@ -109,9 +109,11 @@ namespace DadJokesCommon
                         Socket.BeginSend(ntpData, 0, ntpData.Length, SocketFlags.None, null, null),
                         Socket.EndSend);
 
+                    // A reply that is lost or late ends the wait after two seconds with a
+                    // TimeoutException, and disposing the socket ends the receive.
                     await Task.Factory.FromAsync(
     Socket.BeginReceive(ntpData, 0, ntpData.Length, SocketFlags.None, null, null),
-    Socket.EndReceive);
+    Socket.EndReceive).WaitAsync(TimeSpan.FromSeconds(2));
 
                     return GetTime(ntpData);
                 }

@@ -6,6 +6,7 @@ using Android.Widget;
 using Android.Content;
 using DadJokesCommon;
 using System.Net;
+using System.Net.Http;
 using static DadJokesCommon.Resources;
 using Android.Content.PM;
 using System.Timers;
@@ -34,6 +35,7 @@ namespace DadJokesTalking
         private bool SoundOn = true;
         private string currentId;
         private bool HasVoted;
+        private bool FetchingJoke;
         const string STATE_JOKE = "last_joke";
         const string STATE_ID = "CurrentId";
         const string STATE_HASVOTED = "HasVoted";
@@ -118,6 +120,7 @@ namespace DadJokesTalking
             Share.Click += Share_Click;
             Sound = FindViewById<ImageButton>(Resource.Id.Sound);
             Sound.Click += Sound_Click;
+            Sound.SetImageDrawable(Resources.GetDrawable(SoundOn ? Resource.Drawable.audio : Resource.Drawable.audioOff, this.Theme));
             UpdateTextAndButtonStates();
             // Remember to always dispose of Services when done.
             service = new Services();
@@ -134,11 +137,12 @@ namespace DadJokesTalking
         private async void NextButton_Click(object sender, System.EventArgs e)
         {
             // Check if some form of joke is loaded
-            if (LastJokeTime.HasValue && (DateTime.Now - LastJokeTime.Value).TotalSeconds < 5) return;
+            if (FetchingJoke || LastJokeTime.HasValue && (DateTime.Now - LastJokeTime.Value).TotalSeconds < 5) return;
             try
             {
                 // Get a new joke
                 HasVoted = false;
+                FetchingJoke = true;
                 // The request is started before the text is cleared, so the network call runs
                 // while NoJoke blanks the view. NoJoke's timer fills in the pause text only if the
                 // joke hasn't arrived within half a second.
@@ -147,8 +151,10 @@ namespace DadJokesTalking
                 RunOnUiThread(NoJoke);
 
                 DadJoke randomJoke = await randomJokeTask;
-                // LastJokeTime is set only after a successful fetch. A WebException therefore
-                // leaves the throttle window unchanged, and the user can retry at once.
+                FetchingJoke = false;
+                // LastJokeTime is set only after a successful fetch, and taps are ignored while
+                // one is in flight. A network failure therefore leaves the throttle window
+                // unchanged, and the user can retry at once.
                 LastJokeTime = DateTime.Now;
                 this.jokeTextView.Text = randomJoke.Joke;
                 this.upVotes.Text = randomJoke.Upvote.ToString();
@@ -162,9 +168,9 @@ namespace DadJokesTalking
                     await speakTask;
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
-
+                FetchingJoke = false;
                 // The error message replaces the joke text. The buttons keep whatever state they
                 // had before.
                 this.jokeTextView.Text = DadJokesCommon.Resources.Fail_Internet;
@@ -218,7 +224,7 @@ namespace DadJokesTalking
                 });
                 UpdateTextAndButtonStates();
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
 
                 this.jokeTextView.Text = DadJokesCommon.Resources.Fail_Internet;
@@ -272,9 +278,9 @@ namespace DadJokesTalking
         {
             this.jokeTextView.Text = "";
             
-            // A new timer is created on every call. The Loading handler checks the text again on
-            // the UI thread, so it never overwrites a joke that has already arrived.
-            var timer = new Timer(500);
+            // A new timer is created on every call and fires once. The Loading handler checks the
+            // text again on the UI thread, so it never overwrites a joke that has already arrived.
+            var timer = new Timer(500) { AutoReset = false };
 
             timer.Elapsed += Loading;
                 timer.Start();

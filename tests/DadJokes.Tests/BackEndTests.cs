@@ -135,6 +135,10 @@ namespace DadJokes.Tests
                 var time = await Services.GetNetworkTime((IPEndPoint)server.Client.LocalEndPoint);
                 await answer;
                 Assert.Equal(new DateTime(2026, 1, 1, 0, 0, 0, 500), time.ToUniversalTime());
+                // A reply that never comes ends the request instead of leaving it waiting.
+                var unanswered = Services.GetNetworkTime((IPEndPoint)server.Client.LocalEndPoint);
+                Assert.Same(unanswered, await Task.WhenAny(unanswered, Task.Delay(10000)));
+                await Assert.ThrowsAsync<TimeoutException>(() => unanswered);
             }
         }
     }

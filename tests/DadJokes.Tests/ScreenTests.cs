@@ -71,6 +71,27 @@ namespace DadJokes.Tests
             Assert.All(new[] { "UpVote", "DownVote", "Share" }, id => Assert.Equal(ViewStates.Visible, View(id).Visibility));
             Tap("nextButton");
             Assert.Equal(joke.Joke, Text("joke"));
+            // The loading timer fires once, so nothing holds the screen after it is closed.
+            var screen = new WeakReference(Activity.Top);
+            await Task.Delay(1000);
+            Program.Close();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(screen.IsAlive);
+            // With no network the message takes the joke's place.
+            var endpoint = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL");
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL", "http://127.0.0.1:9");
+            try
+            {
+                Program.Launch();
+                Tap("nextButton");
+                Assert.Equal(Fail_Internet, Text("joke"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL", endpoint);
+            }
         }
 
         [Fact]
