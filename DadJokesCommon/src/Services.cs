@@ -65,15 +65,15 @@ namespace DadJokesCommon
 
         public void Share(string subject, string messageText, string title)
         {
-            var ShareOpts = new ShareOptions();
+            var shareOptions = new ShareOptions();
             var msg = new ShareMessage();
             msg.Title = subject;
             msg.Text = messageText;
-            ShareOpts.ChooserTitle = title;
-            CrossShare.Current.Share(msg, ShareOpts);
+            shareOptions.ChooserTitle = title;
+            CrossShare.Current.Share(msg, shareOptions);
         }
 
-        public static async Task<System.DateTime> GetTime()
+        public static async Task<DateTime> GetTime()
         {
             var requests = new Task<DateTime>[3];
             requests[0] = Task.Run(() => GetNetworkTime("time.windows.com"));
@@ -98,34 +98,34 @@ namespace DadJokesCommon
 
         public static async Task<DateTime> GetNetworkTime(IPEndPoint ep)
         {
-            using (var Socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
                 {
-                    await Task.Factory.FromAsync(Socket.BeginConnect, Socket.EndConnect, ep, null);
+                    await Task.Factory.FromAsync(socket.BeginConnect, socket.EndConnect, ep, null);
                     byte[] ntpData = new byte[48];
                     // First byte of a 48-byte NTP client request: leap indicator 0, version 3,
                     // mode 3 (client).
                     ntpData[0] = 0x1B;
                     await Task.Factory.FromAsync(
-                        Socket.BeginSend(ntpData, 0, ntpData.Length, SocketFlags.None, null, null),
-                        Socket.EndSend);
+                        socket.BeginSend(ntpData, 0, ntpData.Length, SocketFlags.None, null, null),
+                        socket.EndSend);
 
                     // A reply that is lost or late ends the wait after two seconds with a
                     // TimeoutException, and disposing the socket ends the receive.
                     await Task.Factory.FromAsync(
-    Socket.BeginReceive(ntpData, 0, ntpData.Length, SocketFlags.None, null, null),
-    Socket.EndReceive).WaitAsync(TimeSpan.FromSeconds(2));
+    socket.BeginReceive(ntpData, 0, ntpData.Length, SocketFlags.None, null, null),
+    socket.EndReceive).WaitAsync(TimeSpan.FromSeconds(2));
 
                     return GetTime(ntpData);
                 }
         }
 
-        private static DateTime GetTime(byte[] a)
+        private static DateTime GetTime(byte[] ntpData)
         {
             ulong intpart = 0, fractpart = 0;
 
-            for (var i = 0; i <= 3; i++) intpart = 256 * intpart + a[40 + i];
+            for (var i = 0; i <= 3; i++) intpart = 256 * intpart + ntpData[40 + i];
 
-            for (var i = 4; i <= 7; i++) fractpart = 256 * fractpart + a[40 + i];
+            for (var i = 4; i <= 7; i++) fractpart = 256 * fractpart + ntpData[40 + i];
 
             // NTP timestamps hold whole seconds in bytes 40-43 and a 1/2^32 fraction in 44-47, so
             // this is milliseconds since 1900; e.g. fraction 0x80000000 adds 500 ms.
