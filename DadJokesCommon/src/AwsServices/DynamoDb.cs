@@ -76,7 +76,7 @@ namespace DadJokesCommon.AwsServices
             // A fresh GUID works as a random start key: Scan returns the first item that follows
             // it in the table's internal order, which gives an effectively random joke without
             // knowing the table size.
-            page.Add("Id", new AttributeValue(Guid.NewGuid().ToString()));
+            page.Add(_id, new AttributeValue(Guid.NewGuid().ToString()));
             scanRequest = new ScanRequest()
             {
                 TableName = _table,
@@ -121,8 +121,7 @@ namespace DadJokesCommon.AwsServices
             {
                 // With no previous joke, a new GUID serves as the start key, so this behaves like
                 // RetrieveRandomItemAsync.
-                Guid newItem = Guid.NewGuid();
-                lastItem = newItem.ToString();
+                lastItem = Guid.NewGuid().ToString();
             }
 
             // Set the query for the next item
@@ -209,7 +208,7 @@ namespace DadJokesCommon.AwsServices
             Dictionary<string, string> expressionAttributeNames = new Dictionary<string, string>();
             // The names are aliased through #S, #U and #D so the expression never uses the
             // attribute names directly. This keeps them clear of DynamoDB reserved words.
-            expressionAttributeNames.Add("#S", "Score");
+            expressionAttributeNames.Add("#S", _score);
 
             // Setup the attributes we will use to update the counters
             Dictionary<string, AttributeValue> expressionAttributeValues = new Dictionary<string, AttributeValue>();
@@ -257,7 +256,7 @@ namespace DadJokesCommon.AwsServices
             };
 
             // make the actual request to update the item
-            var response = await _client.UpdateItemAsync(request);
+            await _client.UpdateItemAsync(request);
         }
 
         /// <summary>
