@@ -164,8 +164,7 @@ namespace DadJokesTalking
                 // Speak the joke
                 if (SoundOn)
                 {
-                    var speakTask = service.Speak(randomJoke.Joke, 0.4f, 0.8f);
-                    await speakTask;
+                    await service.Speak(randomJoke.Joke, 0.4f, 0.8f);
                 }
             }
             catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
@@ -183,8 +182,8 @@ namespace DadJokesTalking
         }
         private void Info_Click(object sender, System.EventArgs e)
         {
-            var activity = new Intent(this, typeof(InfoActivity));
-            this.StartActivity(activity);
+            var intent = new Intent(this, typeof(InfoActivity));
+            this.StartActivity(intent);
         }
         private async void Voted_Click(object sender, EventArgs e)
         {
@@ -192,10 +191,9 @@ namespace DadJokesTalking
             // Set before the request finishes, so a failed vote still counts as voted for the
             // button state.
             HasVoted = true;
-            ImageButton voteButton = (ImageButton)sender;
             // The same handler serves both buttons. Any sender other than UpVote counts as a down
             // vote.
-            var upVote = (voteButton == UpVote);
+            var upVote = sender == UpVote;
             try
             {
                 var voteTask = service.Vote(currentId, upVote);
